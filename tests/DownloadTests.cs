@@ -33,26 +33,35 @@ namespace tests
                     HttpListenerContext context;
                     try { context = server.GetContext(); } catch { return; }
                     lock (requested) requested.Add(context.Request.Url.AbsolutePath);
-                    context.Response.ContentLength64 = served.Length;
-                    context.Response.OutputStream.Write(served, 0, served.Length);
+                    if (context.Request.Url.AbsolutePath != "/data.pak") context.Response.StatusCode = 404;
+                    else
+                    {
+                        context.Response.ContentLength64 = served.Length;
+                        context.Response.OutputStream.Write(served, 0, served.Length);
+                    }
                     context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
 
             string messages;
-            ActionResult result;
+            ActionResult result, missing;
             try
             {
                 result = Installer.Run(download.CustomActions.download,
                     user + "|" + install + "|" + address + "|data.pak;skipped.txt;", out messages);
+                // An error status from the server is a failure, not a completed download.
+                string failedMessages;
+                missing = Installer.Run(download.CustomActions.download, user + "|" + install + "|" + address + "|missing.pak", out failedMessages);
+                Assert.DoesNotContain("Download completed", failedMessages);
             }
             finally { server.Close(); }
 
             Assert.Equal(ActionResult.Success, result);
             Assert.Equal(served, File.ReadAllBytes(install + "data.pak"));
             Assert.False(File.Exists(install + "skipped.txt"));
-            Assert.Equal(new[] { "/data.pak" }, requested);
+            Assert.Equal(new[] { "/data.pak", "/missing.pak" }, requested);
             Assert.Contains("Download completed", messages);
+            Assert.Equal(ActionResult.Failure, missing);
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace download
                     webClient.Encoding = System.Text.Encoding.UTF8;
 
                     DateTime lastUpdateTime = DateTime.MinValue;
+                    Exception downloadError = null;
 
                     // when the download progress changes, call our routine which updates the status message
                     webClient.DownloadProgressChanged += delegate(object sender, DownloadProgressChangedEventArgs e)
@@ -70,12 +71,14 @@ namespace download
 
                     webClient.DownloadFileCompleted += delegate(object sender, AsyncCompletedEventArgs e)
                     {
+                        downloadError = e.Error;
                         notifier.Set();
                     };
 
                     webClient.DownloadFileAsync(url, fileLocation);
 
                     notifier.WaitOne();      // wait for the download to happen
+                    if (downloadError != null) throw downloadError;
 
                     StatusMessage("Download completed");
                 }

@@ -15,7 +15,7 @@ namespace extract
         public static Microsoft.Deployment.WindowsInstaller.Session AISession; // Need to be able to access the AISession object from static class functions
 
         /// <summary>
-        /// Sends one ActionData message per call, so each progress update becomes one line of
+        /// Sends one ActionStart message per call, whose description (field 2) becomes the
         /// installer status text.
         /// </summary>
         public static void StatusMessage(string status)
@@ -24,10 +24,10 @@ namespace extract
             Record record = new Record(3);
             record[1] = "callAddProgressInfo";
             record[2] = status;
-            // The template fills [1] and [2] from fields 1 and 2 of the record.
+            // Field 3 is the template that ActionData records for this action would fill.
             record[3] = "Incrementing tick [1] of [2]";
 
-            AISession.Message(Microsoft.Deployment.WindowsInstaller.InstallMessage.ActionData, record);
+            AISession.Message(Microsoft.Deployment.WindowsInstaller.InstallMessage.ActionStart, record);
             // Pumps pending window messages so the installer UI keeps repainting during a long
             // extraction.
             Application.DoEvents();
@@ -120,10 +120,11 @@ namespace extract
                     archive_extractor.BeginExtractArchive(ExtractFolder);
 
                     notifier.WaitOne();
+                    archive_extractor.Dispose();
 
                     if (System.IO.File.Exists(InstallationDatPath))
                     {
-                        System.IO.File.Delete(archivePath);
+                        System.IO.File.Delete(InstallationDatPath);
                     }
                 }
                 catch (Exception e)

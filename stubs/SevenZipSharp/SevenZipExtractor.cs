@@ -30,7 +30,7 @@ namespace SevenZip
         public byte PercentDone { get; private set; }
     }
 
-    public class SevenZipExtractor
+    public class SevenZipExtractor : IDisposable
     {
         private readonly SevenZipArchive archive;
 
@@ -48,17 +48,20 @@ namespace SevenZip
         {
             new Thread(() =>
             {
-                using (archive)
+                var entries = archive.Entries.ToList();
+                for (int i = 0; i < entries.Count; i++)
                 {
-                    var entries = archive.Entries.ToList();
-                    for (int i = 0; i < entries.Count; i++)
-                    {
-                        entries[i].WriteToDirectory(directory, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
-                        if (Extracting != null) Extracting(this, new ProgressEventArgs((byte)((i + 1) * 100 / entries.Count)));
-                    }
+                    entries[i].WriteToDirectory(directory, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
+                    if (Extracting != null) Extracting(this, new ProgressEventArgs((byte)((i + 1) * 100 / entries.Count)));
                 }
                 if (ExtractionFinished != null) ExtractionFinished(this, EventArgs.Empty);
             }).Start();
+        }
+
+        // Closes the archive file, as the caller does once extraction has finished.
+        public void Dispose()
+        {
+            archive.Dispose();
         }
     }
 }
