@@ -40,7 +40,7 @@ namespace download
                 {
                     string address = customActionDataParts[2] + fileName;
                     string fileLocation = customActionDataParts[1] + fileName;
-                    System.IO.File.Delete(fileLocation);
+                    File.Delete(fileLocation);
                     WebClient webClient = new WebClient();
                     Uri url = new Uri(address);
 

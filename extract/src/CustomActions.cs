@@ -12,7 +12,7 @@ namespace extract
         /// <summary>
         /// Set at the start of extract; StatusMessage must not be called before that.
         /// </summary>
-        public static Microsoft.Deployment.WindowsInstaller.Session AISession; // Need to be able to access the AISession object from static class functions
+        public static Session AISession; // Need to be able to access the AISession object from static class functions
 
         /// <summary>
         /// Sends one ActionStart message per call, whose description (field 2) becomes the
@@ -27,7 +27,7 @@ namespace extract
             // Field 3 is the template that ActionData records for this action would fill.
             record[3] = "Incrementing tick [1] of [2]";
 
-            AISession.Message(Microsoft.Deployment.WindowsInstaller.InstallMessage.ActionStart, record);
+            AISession.Message(InstallMessage.ActionStart, record);
             // Pumps pending window messages so the installer UI keeps repainting during a long
             // extraction.
             Application.DoEvents();
@@ -67,11 +67,11 @@ namespace extract
                 Directory.CreateDirectory(ExtractFolder);
 
                 // A copy in the user folder takes priority over the one in the install folder.
-                if (System.IO.File.Exists(UserModeDatPath))
+                if (File.Exists(UserModeDatPath))
                 {
                     archivePath = UserModeDatPath;
                 }
-                else if (System.IO.File.Exists(InstallationDatPath))
+                else if (File.Exists(InstallationDatPath))
                 {
                     archivePath = InstallationDatPath;
                 }
@@ -110,11 +110,11 @@ namespace extract
                         new EventHandler<ProgressEventArgs>((object sender, ProgressEventArgs e) =>
                         {
                             userMessage = "Extracting " + archivePrettyName[0] + ": " + e.PercentDone + "% completed";
-                            CustomActions.StatusMessage(userMessage);
+                            StatusMessage(userMessage);
                         });
 
 
-                    archive_extractor.Extracting += extractProgress; ;
+                    archive_extractor.Extracting += extractProgress;
                     // Extraction runs asynchronously. WaitOne blocks until the finished handler
                     // signals, so the delete below runs only after extraction ends.
                     archive_extractor.BeginExtractArchive(ExtractFolder);
@@ -122,9 +122,9 @@ namespace extract
                     notifier.WaitOne();
                     archive_extractor.Dispose();
 
-                    if (System.IO.File.Exists(InstallationDatPath))
+                    if (File.Exists(InstallationDatPath))
                     {
-                        System.IO.File.Delete(InstallationDatPath);
+                        File.Delete(InstallationDatPath);
                     }
                 }
                 catch (Exception e)
