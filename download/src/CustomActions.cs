@@ -27,8 +27,8 @@ namespace download
         public static ActionResult download(Session session)
         {
             CustomActions.AISession = session;
-            string val = CustomActions.AISession["CustomActionData"];
-            string[] customActionDataParts = val.Split('|');
+            string customActionData = CustomActions.AISession["CustomActionData"];
+            string[] customActionDataParts = customActionData.Split('|');
 
             string[] filesToDownload = customActionDataParts[3].Split(';');
             foreach (string fileName in filesToDownload)

@@ -84,8 +84,8 @@ namespace extract
                 }
                 // The shown name is the text before the first dot, so "data.pak.7z" is shown as
                 // "data".
-                var archivePrettyName = filename.Split('.');
-                userMessage = "Extracting " + archivePrettyName[0];
+                var archiveNameParts = filename.Split('.');
+                userMessage = "Extracting " + archiveNameParts[0];
 
                 StatusMessage(userMessage);
                 try
@@ -109,7 +109,7 @@ namespace extract
                     var extractProgress =
                         new EventHandler<ProgressEventArgs>((object sender, ProgressEventArgs e) =>
                         {
-                            userMessage = "Extracting " + archivePrettyName[0] + ": " + e.PercentDone + "% completed";
+                            userMessage = "Extracting " + archiveNameParts[0] + ": " + e.PercentDone + "% completed";
                             StatusMessage(userMessage);
                         });
 
